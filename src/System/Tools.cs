@@ -48,7 +48,8 @@ namespace System
                 while (queue.Count > 0)
                 {
                     var subType = queue.Dequeue();
-                    foreach (var subInterface in subType.GetInterfaces())
+                    // Derived interfaces before their bases (they inherit more), so that the bases end up first.
+                    foreach (var subInterface in subType.GetInterfaces().OrderByDescending(i => i.GetInterfaces().Length))
                     {
                         if (considered.Contains(subInterface)) continue;
 

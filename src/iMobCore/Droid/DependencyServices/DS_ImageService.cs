@@ -188,8 +188,8 @@ namespace iMobCore.Droid.DependencyServices
             }
         }
         /// <summary>
-        /// Reads the file, resizes to a fixed 1024x1024 bound regardless of maxWidth and maxHeight,
-        /// optionally overwrites it and restores EXIF tags.
+        /// Reads the file, resizes it within maxWidth and maxHeight, optionally overwrites it and
+        /// restores EXIF tags.
         /// </summary>
         public async Task<ImageInfo> ResizeImage(string imagePath, float maxWidth, float maxHeight, ImageFormat outputFormat, bool overrideFile = true, bool keepExif = true)
         {
@@ -223,7 +223,7 @@ namespace iMobCore.Droid.DependencyServices
             }
 
             // Redimensionnement du fichier 
-            byte[] finalImageBytes = await ResizeImage(originImageBytes, 1024, 1024, inputFormat, outputFormat);
+            byte[] finalImageBytes = await ResizeImage(originImageBytes, maxWidth, maxHeight, inputFormat, outputFormat);
 
             // Without overwrite, the returned data is the resized bytes without any EXIF restored.
             if (overrideFile)
@@ -299,8 +299,7 @@ namespace iMobCore.Droid.DependencyServices
         }
 
         /// <summary>
-        /// Same flow as the path-based ResizeImage with overwrite and EXIF always kept; the bounds
-        /// are also fixed at 1024 here.
+        /// Same flow as the path-based ResizeImage with overwrite and EXIF always kept.
         /// </summary>
         public async Task<byte[]> ResizeImageAndOverride(string imagePath, float maxWidth, float maxHeight, ImageFormat outputFormat)
         {
@@ -320,7 +319,7 @@ namespace iMobCore.Droid.DependencyServices
             }
 
             // Redimensionnement du fichier 
-            byte[] finalImageBytes = await ResizeImage(originImageBytes, 1024, 1024, inputFormat, outputFormat);
+            byte[] finalImageBytes = await ResizeImage(originImageBytes, maxWidth, maxHeight, inputFormat, outputFormat);
 
             //Ecrase le fichier avec sa nouvelle version
             await FileIO.WriteAllBytesAsync(imagePath, finalImageBytes);
@@ -348,8 +347,7 @@ namespace iMobCore.Droid.DependencyServices
             var file_nomedia = System.IO.Path.Combine(f_directory, ".nomedia");
             if (!System.IO.File.Exists(file_nomedia))
             {
-                // File.Create returns an open stream that is not disposed here.
-                System.IO.File.Create(file_nomedia);
+                System.IO.File.Create(file_nomedia).Dispose();
             }
         }
 

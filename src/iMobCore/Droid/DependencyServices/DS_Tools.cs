@@ -26,7 +26,7 @@ namespace iMobCore.Droid.DependencyServices
         {
             get
             {
-                return CrossCurrentActivity.Current.AppContext.Resources.Configuration.Orientation;
+                return (eDeviceOrientations)CrossCurrentActivity.Current.AppContext.Resources.Configuration.Orientation;
             }
         }
         public string GetTwoLetterISOLanguageName()

@@ -1,0 +1,9 @@
+using System.Net.Http;
+
+namespace iMobCore.DependencyServices
+{
+    public interface IDS_NativeHttpMessageHandlerProvider
+    {
+        HttpMessageHandler Get();
+    }
+}
