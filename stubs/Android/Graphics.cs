@@ -47,7 +47,7 @@ namespace Android.Graphics
 
         public void Recycle() => Pixels.Dispose();
 
-        public void Dispose() => Pixels.Dispose();
+        public void Dispose() => Recycle();
     }
 
     public struct AndroidBitmapInfo
