@@ -167,11 +167,13 @@ namespace iMobServiceEasy.Tests
             public string Name { get; set; }
             public string Other { get; set; }
             public int Count { get; set; }
+            public short Small { get; set; }
             public decimal Price { get; set; }
             public DateTime Date { get; set; }
             public Child Child { get; set; }
             public List<Child> Children { get; set; }
             public Child[] Items { get; set; }
+            public Child Fixed { get; }
         }
 
         [Fact]
@@ -184,18 +186,20 @@ namespace iMobServiceEasy.Tests
             Assert.Equal("Name_0", sample.Name);
             Assert.Equal("Other_1", sample.Other);
             Assert.InRange(sample.Count, 0, 9999);
+            Assert.InRange(sample.Small, (short)0, (short)9999);
             Assert.InRange(sample.Price, 0m, 9999.99m);
             Assert.Equal(DateTime.Today.AddDays(2), sample.Date.Date);
             Assert.Equal("Label_0", sample.Child.Label);
             Assert.Empty(sample.Children);
             Assert.InRange(sample.Items.Length, 2, 9);
             Assert.All(sample.Items, item => Assert.Equal("Label_0", item.Label));
+            Assert.Null(sample.Fixed);
         }
 
         [Fact]
         public void TrimEndValues_trims_through_lists_and_arrays_and_skips_nulls()
         {
-            var sample = new Sample { Name = "name  ", Children = new List<Child> { new Child { Label = "child " } }, Items = new[] { new Child { Label = "item\t" } } };
+            var sample = new Sample { Name = "name  ", Children = new List<Child> { new Child { Label = "child " }, null }, Items = new[] { new Child { Label = "item\t" }, null } };
             var empty = new Sample();
 
             new List<Sample> { sample, empty }.TrimEndValues();

@@ -91,7 +91,7 @@ namespace System
 			{
                 foreach (var pi in GetAllProperties(o.GetType()))
                 {
-                    if (pi.PropertyType.IsClass && !pi.PropertyType.IsArray && pi.PropertyType != typeof(string))
+                    if (pi.PropertyType.IsClass && !pi.PropertyType.IsArray && pi.PropertyType != typeof(string) && pi.CanWrite)
                     {
                         var newinstance = Activator.CreateInstance(pi.PropertyType);
                         SetRandomValues(newinstance);
@@ -118,7 +118,7 @@ namespace System
                                 {
                                     // A new Random per call can repeat values when created in
                                     // quick succession.
-                                    pi.SetValue(o, new Random().Next(0, 10000), null);
+                                    pi.SetValue(o, Convert.ChangeType(new Random().Next(0, 10000), pi.PropertyType), null);
                                 }
                                 if (pi.PropertyType == typeof(decimal))
                                 {
@@ -157,7 +157,8 @@ namespace System
             {
                 foreach (var item in o as IList)
                 {
-                    TrimEndValues(item);
+                    if (item != null)
+                        TrimEndValues(item);
                 }
             }
             else
@@ -194,7 +195,8 @@ namespace System
                                     {
                                         foreach (var item in v)
                                         {
-                                            TrimEndValues(item);
+                                            if (item != null)
+                                                TrimEndValues(item);
                                         }
                                     }
                                 }

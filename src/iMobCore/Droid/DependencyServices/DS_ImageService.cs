@@ -211,6 +211,9 @@ namespace iMobCore.Droid.DependencyServices
                     // rotated the pixels; keeping the old value would rotate the image twice in
                     // viewers.
                     exifInterface.SetAttribute(ExifInterface.TagOrientation, "1");
+                    // The original width and length no longer match the resized pixels.
+                    exifInterface.SetAttribute(ExifInterface.TagImageWidth, null);
+                    exifInterface.SetAttribute(ExifInterface.TagImageLength, null);
                     var dates = exifInterface.GetAttribute(ExifInterface.TagDatetime);
                     if (!String.IsNullOrEmpty(dates))
                     {
@@ -315,6 +318,8 @@ namespace iMobCore.Droid.DependencyServices
                 if (meta is ExifInterface exifInterface)
                 {
                     exifInterface.SetAttribute(ExifInterface.TagOrientation, "1");
+                    exifInterface.SetAttribute(ExifInterface.TagImageWidth, null);
+                    exifInterface.SetAttribute(ExifInterface.TagImageLength, null);
                 }
             }
 
@@ -555,8 +560,8 @@ namespace iMobCore.Droid.DependencyServices
         }
 
         /// <summary>
-        /// Tags restored after a resize; image width and length are copied from the original, so
-        /// they may not match the resized pixels.
+        /// Tags restored after a resize; the resize flows clear image width and length first, as
+        /// the original values would not match the resized pixels.
         /// </summary>
         private static List<string> EXIFAttributeTagList = new List<string>
         {
