@@ -172,9 +172,9 @@ namespace System
                         && pi.PropertyType != typeof(string) 
                         && pi.PropertyType.IsConstructedGenericType && pi.PropertyType.GetGenericTypeDefinition() == typeof(List<>))
                     {
-                        var newinstance = pi.GetValue(o);
-                        if(newinstance != null)
-                            TrimEndValues(newinstance);
+                        var list = pi.GetValue(o);
+                        if(list != null)
+                            TrimEndValues(list);
                     }
                     else
                     {

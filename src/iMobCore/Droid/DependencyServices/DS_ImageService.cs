@@ -384,10 +384,10 @@ namespace iMobCore.Droid.DependencyServices
             double lDec = Math.Abs(degreesDec);
             string value = Android.Locations.Location.Convert(lDec, Android.Locations.Format.Seconds);
             string[] values = value.Split(':');
-            var v3 = values[2].Split(new string[] { "\\." }, StringSplitOptions.None);
+            var secondsParts = values[2].Split(new string[] { "\\." }, StringSplitOptions.None);
             var sec = values[2];
-            if (v3.Length > 0)
-                sec = v3[0];
+            if (secondsParts.Length > 0)
+                sec = secondsParts[0];
             // Location.Convert formats seconds with the current culture, so both '.' and ','
             // decimal separators are cut off.
             sec = sec.Split('.')[0];
@@ -539,16 +539,16 @@ namespace iMobCore.Droid.DependencyServices
         {
             if (exifData is ExifInterface exif)
             {
-                var exif2 = new ExifInterface(path);
+                var fileExif = new ExifInterface(path);
                 foreach (var tagToSet in EXIFAttributeTagList)
                 {
                     var val = exif.GetAttribute(tagToSet);
                     if (val != null)
                     {
-                        exif2.SetAttribute(tagToSet, val);
+                        fileExif.SetAttribute(tagToSet, val);
                     }
                 }
-                exif2.SaveAttributes();
+                fileExif.SaveAttributes();
             }
         }
 

@@ -84,11 +84,11 @@ namespace iMobCore.Droid.DependencyServices
 
             // Android S requires a mutability flag on PendingIntents; UpdateCurrent replaces
             // extras of an earlier intent with the same request code.
-            var uniqueFlag = Build.VERSION.SdkInt >= BuildVersionCodes.S ? PendingIntentFlags.Immutable | PendingIntentFlags.UpdateCurrent : PendingIntentFlags.UpdateCurrent;
+            var pendingIntentFlags = Build.VERSION.SdkInt >= BuildVersionCodes.S ? PendingIntentFlags.Immutable | PendingIntentFlags.UpdateCurrent : PendingIntentFlags.UpdateCurrent;
 
             // The notification id doubles as the request code so each notification keeps its own
             // extras.
-            var pendingIntent = stackBuilder.GetPendingIntent(notificationId, (int)uniqueFlag);
+            var pendingIntent = stackBuilder.GetPendingIntent(notificationId, (int)pendingIntentFlags);
 
             builder.SetContentIntent(pendingIntent);
 
@@ -102,8 +102,8 @@ namespace iMobCore.Droid.DependencyServices
                 bigTextStyle.BigText(body);
                 builder.SetStyle(bigTextStyle);
 
-                var notifcationColor = Color.ParseColor("#EC0941");
-                builder.SetColor((int)notifcationColor);
+                var notificationColor = Color.ParseColor("#EC0941");
+                builder.SetColor((int)notificationColor);
             }
             else
             {
