@@ -204,7 +204,7 @@ namespace System
                                 if (pi.PropertyType.IsConstructedGenericType && pi.PropertyType.GetGenericTypeDefinition() == typeof(List<>))
                                 {
                                     var v = pi.GetValue(o) as IList;
-                                    foreach (var item in v as IList)
+                                    foreach (var item in v)
                                     {
                                         TrimEndValues(item);
                                     }

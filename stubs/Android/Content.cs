@@ -8,14 +8,11 @@ using Android.App;
 using Android.Content.PM;
 using Android.Content.Res;
 using Android.OS;
-using Android.Telephony;
 
 namespace Android.Content
 {
     public class Context
     {
-        public const string TelephonyService = "phone";
-
         public Context(string packageName, Assembly app)
         {
             PackageName = packageName;
@@ -30,8 +27,6 @@ namespace Android.Content
         public PackageManager PackageManager { get; }
         public Resources Resources => Resources.System;
         public ContentResolver ContentResolver { get; } = new ContentResolver();
-
-        public object GetSystemService(string name) => name == TelephonyService ? new TelephonyManager() : null;
     }
 
     public class ContentResolver

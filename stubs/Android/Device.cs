@@ -71,13 +71,6 @@ namespace Android.Provider
     }
 }
 
-namespace Android.Telephony
-{
-    public class TelephonyManager
-    {
-    }
-}
-
 namespace Android.Runtime
 {
     public static class ResourceIdManager

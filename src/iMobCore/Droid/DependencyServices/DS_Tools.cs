@@ -2,7 +2,6 @@ using Android.Content;
 using Android.OS;
 using Android.Provider;
 using Android.Runtime;
-using Android.Telephony;
 using iMobCore.DependencyServices;
 using Plugin.CurrentActivity;
 using Android.App;
@@ -35,13 +34,11 @@ namespace iMobCore.Droid.DependencyServices
         }
 
         /// <summary>
-        /// Returns the Android ID from secure settings; the TelephonyManager instance is not used
-        /// for the result.
+        /// Returns the Android ID from secure settings.
         /// </summary>
         public string GetUUID()
         {
 #pragma warning disable XI0001 // Type or member is obsolete
-            TelephonyManager tm = (TelephonyManager)Plugin.CurrentActivity.CrossCurrentActivity.Current.AppContext.GetSystemService(Context.TelephonyService);
             string deviceId = Settings.Secure.GetString(Plugin.CurrentActivity.CrossCurrentActivity.Current.AppContext.ContentResolver, Settings.Secure.AndroidId);
             return deviceId;
 #pragma warning restore XI0001 // Type or member is obsolete
