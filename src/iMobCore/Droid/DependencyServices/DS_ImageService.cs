@@ -18,9 +18,8 @@ namespace iMobCore.Droid.DependencyServices
     {
         /// <summary>
         /// Returns a power of two for BitmapFactory subsampling; 1 when the image already fits.
-        /// Example: 4000x3000 with a 1024x1024 request gives 2, since 1000/2=500 and 1500/2=750 are
-        /// still at least 1024 only for size 1... halves 2000 and 1500 pass at 1, fail at 2, so the
-        /// result is 2.
+        /// Example: 4000x3000 with a 1024x1024 request gives 2, since the halves 2000x1500 still
+        /// reach the request at 1 but 1000x750 no longer do at 2.
         /// </summary>
         private int calculateInSampleSize(BitmapFactory.Options options, int reqWidth, int reqHeight)
         {
